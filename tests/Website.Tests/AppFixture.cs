@@ -45,29 +45,24 @@ public class AppFixture : WebApplicationFactory<Program>, IAsyncLifetime
         File.Delete(database);
     }
 
-    // Signs in through the Login page; every dialog on the page is accepted and its message kept.
-    public async Task<(IPage Page, List<string> Dialogs)> SignIn(string email, string password = Password)
+    // Signs in through the Login page, in a browser context of its own; every dialog on the page is accepted.
+    public async Task<IPage> SignIn(string email, string password = Password)
     {
         var page = await browser.NewPageAsync(new() { BaseURL = address });
-        var dialogs = new List<string>();
-        page.Dialog += async (_, dialog) =>
-        {
-            dialogs.Add(dialog.Message);
-            await dialog.AcceptAsync();
-        };
+        page.Dialog += async (_, dialog) => await dialog.AcceptAsync();
         await page.GotoAsync("/Identity/Account/Login");
         await page.FillAsync("#Input_Email", email);
         await page.FillAsync("#Input_Password", password);
         await page.ClickAsync("#login-submit");
         await page.WaitForLoadStateAsync();
-        return (page, dialogs);
+        return page;
     }
 
     public async Task CreateUser(string email, params string[] roles)
     {
         using var scope = Services.CreateScope();
         var users = scope.ServiceProvider.GetRequiredService<UserManager<ApplicationUser>>();
-        var user = new ApplicationUser { UserName = email, Email = email };
+        var user = new ApplicationUser { UserName = email, Email = email, FirstName = "Test", LastName = "User" };
         await users.CreateAsync(user, Password);
         await users.AddToRolesAsync(user, roles);
     }
@@ -90,11 +85,30 @@ public static class ListPage
     public static ILocator Field(this IPage page, string label, string modal = "#MainModal") =>
         page.Locator($"{modal} div:has(> label:text-is('{label}')) :is(input, textarea, select)");
 
+    public static ILocator Error(this IPage page, string label, string modal = "#MainModal") =>
+        page.Locator($"{modal} div:has(> label:text-is('{label}')) > label.text-danger");
+
     public static Task Click(this IPage page, string button, string scope = ".grid-container") =>
         page.Locator($"{scope} button:text-is('{button}')").First.ClickAsync();
 
     public static ILocator Row(this IPage page, string text, string scope = ".grid-container") =>
         page.Locator($"{scope} .tabulator-row", new() { HasText = text });
+
+    // Selects the row by a click on its first cell.
+    public static Task Select(this IPage page, string text, string scope = ".grid-container") =>
+        page.Row(text, scope).Locator(".tabulator-cell").First.ClickAsync();
+
+    // Answers the message of the dialog that action brings up.
+    public static async Task<string> NextDialog(this IPage page, Func<Task> action)
+    {
+        var message = new TaskCompletionSource<string>();
+        void Read(object? sender, IDialog dialog) => message.TrySetResult(dialog.Message);
+        page.Dialog += Read;
+        await action();
+        var text = await message.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        page.Dialog -= Read;
+        return text;
+    }
 
     public static async Task Submit(this IPage page)
     {
@@ -102,8 +116,8 @@ public static class ListPage
         await Expect(page.Locator("#MainModal")).ToBeHiddenAsync();
     }
 
-    // Adds two records (fill types each one's fields), edits the first one's name and deletes the second,
-    // reading the grid after each.
+    // Adds two records (fill types each one's fields), edits the first one's name, which changes nothing else in its row,
+    // and deletes the second, reading the grid after each.
     public static async Task AddEditDelete(this IPage page, string name, Func<string, Task> fill)
     {
         foreach (var added in new[] { $"{name} one", $"{name} two" })
@@ -113,13 +127,14 @@ public static class ListPage
             await page.Submit();
             await Expect(page.Row(added)).ToBeVisibleAsync();
         }
-        await page.Row($"{name} one").ClickAsync();
+        var before = await page.Row($"{name} one").TextContentAsync() ?? "";
+        await page.Select($"{name} one");
         await page.Click("Edit");
         await Expect(page.Field("Name")).ToHaveValueAsync($"{name} one");
         await page.Field("Name").FillAsync($"{name} edited");
         await page.Submit();
-        await Expect(page.Row($"{name} edited")).ToBeVisibleAsync();
-        await page.Row($"{name} two").ClickAsync();
+        await Expect(page.Row($"{name} edited")).ToHaveTextAsync(before.Replace($"{name} one", $"{name} edited"));
+        await page.Select($"{name} two");
         await page.Click("Delete");
         await page.Submit();
         await Expect(page.Row($"{name} two")).ToHaveCountAsync(0);

@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+
 namespace Website.Tests;
 
 [Collection("App")]
@@ -6,7 +8,7 @@ public class SignInTests(AppFixture app)
     [Fact]
     public async Task AdministratorReachesTheSevenPagesAndSignsOut()
     {
-        var (page, _) = await app.SignIn(AppFixture.AdminEmail, AppFixture.AdminPassword);
+        var page = await app.SignIn(AppFixture.AdminEmail, AppFixture.AdminPassword);
         await Expect(page).ToHaveTitleAsync("Customer List");
         foreach (var (link, title) in new[] {
             ("Customers", "Customer List"), ("Customer Contacts", "Customer Contact List"), ("Customer Groups", "Customer Group List"),
@@ -25,9 +27,9 @@ public class SignInTests(AppFixture app)
     public async Task UserWithoutTheRoleIsRefusedThePageAndItsApi()
     {
         await app.CreateUser("norole@example.com");
-        var (page, _) = await app.SignIn("norole@example.com");
+        var page = await app.SignIn("norole@example.com");
         await page.GotoAsync("/CustomerGroups/CustomerGroupList");
-        await Expect(page).ToHaveURLAsync(new System.Text.RegularExpressions.Regex("AccessDenied"));
+        await Expect(page).ToHaveURLAsync(new Regex("AccessDenied"));
         var answer = await page.APIRequest.GetAsync("/api/customer-groups", new() { MaxRedirects = 0 });
         Assert.Contains("AccessDenied", answer.Headers["location"]);
     }
