@@ -32,7 +32,7 @@ using (var scope = app.Services.CreateScope())
     var email = app.Configuration["Administrator:Email"]!;
     if (await users.FindByEmailAsync(email) == null)
     {
-        var admin = new ApplicationUser { UserName = email, Email = email, EmailConfirmed = true, FirstName = "Administrator" };
+        var admin = new ApplicationUser { UserName = email, Email = email, EmailConfirmed = true, FirstName = "Site", LastName = "Administrator" };
         await users.CreateAsync(admin, app.Configuration["Administrator:Password"]!);
         await users.AddToRolesAsync(admin, AppDbContext.PageRoles);
     }

@@ -109,6 +109,25 @@ public class CustomerTests(AppFixture app)
     }
 
     [Fact]
+    public async Task EditKeepsTheNumberThatTheServerMade()
+    {
+        var page = await app.SignIn(AppFixture.AdminEmail, AppFixture.AdminPassword);
+        var contact = new Dictionary<string, object?>
+        {
+            ["name"] = "Numbered contact", ["phoneNumber"] = "1", ["emailAddress"] = "numbered@example.com",
+            ["jobTitle"] = "Clerk", ["vendorId"] = 1, ["number"] = "MINE"
+        };
+        var added = (await (await page.APIRequest.PostAsync("/api/vendor-contacts", new() { DataObject = contact })).JsonAsync())!.Value;
+        var number = added.GetProperty("number").GetString()!;
+        Assert.Matches(@"^VCT\d{4}$", number);
+        contact["number"] = "CHANGED";
+        await page.APIRequest.PutAsync($"/api/vendor-contacts/{added.GetProperty("id")}", new() { DataObject = contact });
+        var contacts = await (await page.APIRequest.GetAsync("/api/vendor-contacts")).TextAsync();
+        Assert.Contains(number, contacts);
+        Assert.DoesNotContain("CHANGED", contacts);
+    }
+
+    [Fact]
     public async Task GroupInUseAndCustomerWithContactsAreNotDeleted()
     {
         var group = new CustomerGroup { Name = "Group in use" };
