@@ -9,12 +9,10 @@ namespace Website.Controllers;
 [ApiController]
 public abstract class CrudController<T>(AppDbContext db) : ControllerBase where T : Entity
 {
-    protected AppDbContext Db { get; } = db;
-
     // Where it is set, the server makes each new record's Number from it and the record's running count.
     protected virtual string? NumberPrefix => null;
 
-    protected virtual IQueryable<T> Query() => Db.Set<T>();
+    protected virtual IQueryable<T> Query() => db.Set<T>();
 
     [HttpGet]
     public async Task<List<T>> List() => await Query().AsNoTracking().ToListAsync();
@@ -22,12 +20,12 @@ public abstract class CrudController<T>(AppDbContext db) : ControllerBase where 
     [HttpPost]
     public async Task<T> Add(T item)
     {
-        Db.Add(item);
-        await Db.SaveChangesAsync();
+        db.Add(item);
+        await db.SaveChangesAsync();
         if (NumberPrefix != null)
         {
-            Db.Entry(item).Property("Number").CurrentValue = $"{NumberPrefix}{item.Id:D4}";
-            await Db.SaveChangesAsync();
+            db.Entry(item).Property("Number").CurrentValue = $"{NumberPrefix}{item.Id:D4}";
+            await db.SaveChangesAsync();
         }
         return item;
     }
@@ -36,9 +34,9 @@ public abstract class CrudController<T>(AppDbContext db) : ControllerBase where 
     public async Task<T> Edit(int id, T item)
     {
         item.Id = id;
-        Db.Update(item);
-        if (NumberPrefix != null) Db.Entry(item).Property("Number").IsModified = false;
-        await Db.SaveChangesAsync();
+        db.Update(item);
+        if (NumberPrefix != null) db.Entry(item).Property("Number").IsModified = false;
+        await db.SaveChangesAsync();
         return item;
     }
 
@@ -47,7 +45,7 @@ public abstract class CrudController<T>(AppDbContext db) : ControllerBase where 
     {
         try
         {
-            await Db.Set<T>().Where(e => e.Id == id).ExecuteDeleteAsync();
+            await db.Set<T>().Where(e => e.Id == id).ExecuteDeleteAsync();
         }
         catch (DbException)
         {
