@@ -33,7 +33,8 @@ using (var scope = app.Services.CreateScope())
     if (await users.FindByEmailAsync(email) == null)
     {
         var admin = new ApplicationUser { UserName = email, Email = email, EmailConfirmed = true, FirstName = "Site", LastName = "Administrator" };
-        await users.CreateAsync(admin, app.Configuration["Administrator:Password"]!);
+        var created = await users.CreateAsync(admin, app.Configuration["Administrator:Password"]!);
+        if (!created.Succeeded) throw new InvalidOperationException(string.Join(" ", created.Errors.Select(e => e.Description)));
         await users.AddToRolesAsync(admin, AppDbContext.PageRoles);
     }
 

@@ -1,4 +1,6 @@
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace Website.Tests;
 
@@ -32,5 +34,17 @@ public class SignInTests(AppFixture app)
         await Expect(page).ToHaveURLAsync(new Regex("AccessDenied"));
         var answer = await page.APIRequest.GetAsync("/api/customer-groups", new() { MaxRedirects = 0 });
         Assert.Contains("AccessDenied", answer.Headers["location"]);
+    }
+
+    [Fact]
+    public void StartStopsWithIdentitysMessageWhenTheAdministratorPasswordBreaksItsRules()
+    {
+        var database = Path.Combine(Path.GetTempPath(), $"website-tests-{Guid.NewGuid():N}.db");
+        using var weak = new WebApplicationFactory<Program>().WithWebHostBuilder(builder => builder
+            .UseSetting("ConnectionStrings:Default", $"Data Source={database}").UseSetting("Administrator:Password", "admin"));
+        var error = Assert.ThrowsAny<Exception>(() => weak.Server);
+        Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+        File.Delete(database);
+        Assert.Contains("Passwords must have at least one digit", error.Message);
     }
 }
